@@ -1,0 +1,43 @@
+using Syncfusion.UI.Xaml.Grid;
+using System.Windows.Input;
+using System.Windows.Controls;
+using Fifa_Tool.Utilities;
+using System.Windows;
+using Syncfusion.UI.Xaml.TreeGrid;
+
+namespace Fifa_Tool.Controls.Tabs.Helper
+{
+    /// <summary>
+    /// Adds Ctrl+Tab switching to the next tab of the enclosing TabControl.
+    /// </summary>
+    public sealed class GridCellSelectionControllerExt : GridCellSelectionController
+    {
+        public GridCellSelectionControllerExt(SfDataGrid datagrid)
+            : base(datagrid)
+        {
+
+        }
+
+        protected override void ProcessKeyDown(KeyEventArgs args)
+        {
+
+            if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+            {
+                if (args.Key == Key.Tab)
+                {
+                    TabControl tabControl = UIHelper.FindVisualParent<TabControl>(DataGrid);
+                    if (tabControl != null)
+                    {
+                        // Wraps from the last tab back to the first. With 3 tabs, index 2 becomes
+                        // 0.
+                        int newIndex = (tabControl.SelectedIndex + 1) % tabControl.Items.Count;
+                        tabControl.SelectedIndex = newIndex;
+                    }
+                }
+            }
+            // Runs for every key, including Ctrl+Tab, because the event is never marked handled
+            // here.
+            base.ProcessKeyDown(args);
+        }
+    }
+}
