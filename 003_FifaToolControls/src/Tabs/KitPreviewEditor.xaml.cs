@@ -25,6 +25,8 @@ using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.Processing;
 using EbxPartition = Sdk.Ebx.EbxPartition;
+using Point = SixLabors.ImageSharp.Point;
+using Size = SixLabors.ImageSharp.Size;
 
 namespace Fifa_Tool.Controls.Tabs
 {
@@ -46,7 +48,7 @@ namespace Fifa_Tool.Controls.Tabs
         /// created afterwards.
         /// </summary>
         public static bool IsPropertyGridExpanded => !EditorConfiguration.Current.HidePropertyGridOnMeshView;
-        protected override PropertyGrid PropertyGrid => PART_AssetPropertyGrid;
+        protected override PropertyGrid.PropertyGrid PropertyGrid => PART_AssetPropertyGrid;
 
         private GridLength? _propertyGridLength = null;
 

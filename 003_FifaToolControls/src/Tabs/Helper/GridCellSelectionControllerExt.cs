@@ -1,9 +1,8 @@
 using Syncfusion.UI.Xaml.Grid;
 using System.Windows.Input;
 using System.Windows.Controls;
-using Fifa_Tool.Utilities;
+using WpfSharedLibrary.Utilities;
 using System.Windows;
-using Syncfusion.UI.Xaml.TreeGrid;
 
 namespace Fifa_Tool.Controls.Tabs.Helper
 {
@@ -25,7 +24,7 @@ namespace Fifa_Tool.Controls.Tabs.Helper
             {
                 if (args.Key == Key.Tab)
                 {
-                    TabControl tabControl = UIHelper.FindVisualParent<TabControl>(DataGrid);
+                    TabControl tabControl = DataGrid.FindParentOfType<TabControl>();
                     if (tabControl != null)
                     {
                         // Wraps from the last tab back to the first. With 3 tabs, index 2 becomes

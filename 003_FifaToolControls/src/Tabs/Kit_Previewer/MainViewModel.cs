@@ -78,8 +78,7 @@ namespace Fifa_Tool.Controls.Tabs.Kit_Previewer
                 if (wireframe == value)
                     return;
                 wireframe = value;
-                // ApplySettingsToAllMeshes indexes _lodNodes by CurrentLod, so a list for that LOD
-                // must exist first or the indexer throws.
+                // ApplySettingsToAllMeshes shows the nodes that AddMesh listed for CurrentLod.
                 ApplySettingsToAllMeshes();
             }
         }
@@ -120,8 +119,9 @@ namespace Fifa_Tool.Controls.Tabs.Kit_Previewer
                     }
                     else
                     {
-                        // Each mesh gets its own plain material, and its stored material stays in
-                        // _materials for later restore.
+                        // Each mesh's material is stored for later restore, then the mesh gets its
+                        // own plain material.
+                        _materials[meshNode] = meshNode.Material;
                         meshNode.Material = new DiffuseMaterial();
                     }
                 }
@@ -158,9 +158,20 @@ namespace Fifa_Tool.Controls.Tabs.Kit_Previewer
             };
         }
 
+        /// <summary>
+        /// Adds the node to the scene. Each top-level group under it is one LOD, and its mesh nodes
+        /// join that LOD's list of visible nodes.
+        /// </summary>
         public void AddMesh(SceneNode sceneNode)
         {
             GroupModel.AddNode(sceneNode);
+            for (int lod = 0; lod < sceneNode.ItemsCount; lod++)
+            {
+                if (lod == _lodNodes.Count)
+                    _lodNodes.Add([]);
+                _lodNodes[lod].AddRange(HelixToolkit.SharpDX.TreeTraverser.Traverse(sceneNode.Items[lod]).OfType<MeshNode>());
+            }
+            LodCount = _lodNodes.Count;
         }
 
         void ApplySettingsToAllMeshes(SceneNode rootNode = null)
