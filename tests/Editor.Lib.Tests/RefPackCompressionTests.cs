@@ -14,11 +14,11 @@ public class RefPackCompressionTests
         source.AddRange(block);
         source.AddRange(new byte[5000]);                                   // long run: overlapping matches past 1028 bytes
         source.AddRange(Enumerable.Range(0, 900).Select(i => (byte)"abc"[i % 3])); // short overlapping period
-        source.AddRange(block[..200]);                                      // far match, 3-byte form
-        byte[] filler = new byte[20000];
+        source.AddRange(block[..60]);                                       // short far match, 3-byte form
+        byte[] filler = new byte[70000];
         random.NextBytes(filler);
         source.AddRange(filler);
-        source.AddRange(block);                                             // match past 16384 bytes back, 4-byte form
+        source.AddRange(block);                                             // match past 65536 bytes back, 4-byte form
         source.AddRange([1, 2]);
         byte[] data = [.. source];
 
