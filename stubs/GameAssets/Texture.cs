@@ -15,7 +15,6 @@ public enum TextureType
 [Flags]
 public enum TextureFlags
 {
-    None = 0,
     SrgbGamma = 1
 }
 

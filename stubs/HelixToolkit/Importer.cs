@@ -7,7 +7,6 @@ namespace SharpAssimp
     [Flags]
     public enum PostProcessSteps
     {
-        None = 0,
         JoinIdenticalVertices = 0x2,
         FlipUVs = 0x800000
     }

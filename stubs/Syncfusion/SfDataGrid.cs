@@ -80,9 +80,11 @@ namespace Syncfusion.UI.Xaml.Grid
         }
     }
 
-    public class SearchHelper(SfDataGrid dataGrid)
+    public class SearchHelper
     {
-        protected SfDataGrid DataGrid { get; } = dataGrid;
+        public SearchHelper(SfDataGrid dataGrid)
+        {
+        }
 
         protected PropertyAccessProvider Provider { get; } = new();
 

@@ -53,7 +53,7 @@ public class TexturePreviewTests
     [Fact]
     public void TexturePreviewRules()
     {
-        TexturePreview Preview(TextureType type, string format, ushort depth = 1, TextureFlags flags = TextureFlags.None) =>
+        TexturePreview Preview(TextureType type, string format, ushort depth = 1, TextureFlags flags = default) =>
             new(new Texture(type, format, 4, 4, depth) { Flags = flags });
 
         Assert.Equal(TextureSliceKind.Cube, Preview(TextureType.TT_Cube, "BC3_UNORM", 6).SliceKind);

@@ -22,14 +22,11 @@ namespace Fifa_Tool.Controls.Editors
         protected AssetEditor(AssetManager assetManager, LegacyFileManager legacyFileManager)
         {
             AssetManager = assetManager;
-            LegacyFileManager = legacyFileManager;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         public AssetManager AssetManager { get; }
-
-        public LegacyFileManager LegacyFileManager { get; }
 
         /// <summary>
         /// The entry of the asset being edited.
