@@ -37,7 +37,7 @@ public class SharedUtilitiesTests
         Assert.True(DirectoryHelper.IsInTemporaryDirectory(temp + Path.DirectorySeparatorChar));
         Assert.True(DirectoryHelper.IsInTemporaryDirectory(Path.Combine(temp, "kits", "crest.dds")));
         Assert.False(DirectoryHelper.IsInTemporaryDirectory(temp + "2"));
-        Assert.False(DirectoryHelper.IsInTemporaryDirectory("crest.dds"));
+        Assert.False(DirectoryHelper.IsInTemporaryDirectory(Path.Combine(Path.GetPathRoot(temp)!, "crest.dds")));
     }
 
     [Fact]
