@@ -52,9 +52,8 @@ namespace Fifa_Tool.Controls.Screens
         public static PngPreview FromStream(MemoryStream pngStream)
         {
             ArgumentNullException.ThrowIfNull(pngStream);
-            // The stream must expose its buffer, or GetBuffer throws. The array is used as is,
-            // without a copy.
-            return new PngPreview(pngStream.GetBuffer());
+            // ToArray copies only the written bytes, not the buffer's unused capacity.
+            return new PngPreview(pngStream.ToArray());
         }
 
         public int Width { get; }

@@ -148,7 +148,9 @@ namespace Fifa_Tool.Controls.Tabs
 
         private void ApplyOverlay(Image targetImage, string overlayTextureName, Vector4 hotspot)
         {
-            MemoryStream overlayStream = TextureUtils.ConvertTextureToPngStream(LoadTextureAsTexture(overlayTextureName));
+            using Texture overlayTexture = LoadTextureAsTexture(overlayTextureName);
+            if (overlayTexture == null) return;
+            MemoryStream overlayStream = TextureUtils.ConvertTextureToPngStream(overlayTexture);
             using Image overlayImage = Image.Load(overlayStream);
             Size overlaySize = DetermineOverlaySizeForHotspot(targetImage.Width, targetImage.Height, hotspot);
 
@@ -163,6 +165,7 @@ namespace Fifa_Tool.Controls.Tabs
         private void LoadAndProcessMesh(string meshName, string colourTextureName, string normalTextureName)
         {
             EbxAssetEntry entry = AssetManager.GetEbxEntry(meshName);
+            if (entry == null) return;
             EbxPartition meshAsset = AssetManager.GetEbxPartition(entry);
             (HelixToolkitScene? scene, MeshSet? meshSet) = LoadMesh(meshAsset);
 
@@ -185,7 +188,7 @@ namespace Fifa_Tool.Controls.Tabs
                     {
                         // Textures are loaded again for every mesh node, so each node gets its own
                         // material and texture streams.
-                        var colourTexture = colourTextureName == null ? null : LoadTextureAsTexture(colourTextureName);
+                        using var colourTexture = colourTextureName == null ? null : LoadTextureAsTexture(colourTextureName);
                         var normalTexture = normalTextureName == null ? null : LoadTexture(normalTextureName);
 
                         PhongMaterial material = new()

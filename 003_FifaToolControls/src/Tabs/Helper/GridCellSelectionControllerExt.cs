@@ -31,11 +31,12 @@ namespace Fifa_Tool.Controls.Tabs.Helper
                         // 0.
                         int newIndex = (tabControl.SelectedIndex + 1) % tabControl.Items.Count;
                         tabControl.SelectedIndex = newIndex;
+                        args.Handled = true;
+                        return;
                     }
                 }
             }
-            // Runs for every key, including Ctrl+Tab, because the event is never marked handled
-            // here.
+            // Runs for every key except a Ctrl+Tab that switched the tab, which is marked handled.
             base.ProcessKeyDown(args);
         }
     }
