@@ -25,7 +25,8 @@ namespace WpfSharedLibrary.Utilities
 
             if (value < 0)
             {
-                return '-' + SizeSuffix(-value, decimalPlaces);
+                // long.MinValue has no positive long; long.MaxValue, one byte less, stands in for it.
+                return '-' + SizeSuffix(value == long.MinValue ? long.MaxValue : -value, decimalPlaces);
             }
 
             if (value == 0)
