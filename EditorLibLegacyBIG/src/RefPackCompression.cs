@@ -272,7 +272,7 @@ public static class RefPackCompression
                     plainCount -= lit;
 
                     tempBuf[tempIndex++] = (byte)(0xE0 + (lit >> 2) - 1);
-                    System.Buffer.BlockCopy(from, outIx, tempBuf, tempIndex, lit);
+                    Buffer.BlockCopy(from, outIx, tempBuf, tempIndex, lit);
                     tempIndex += lit;
                     outIx += lit;
                 }
@@ -337,7 +337,7 @@ public static class RefPackCompression
 
                 plainCount -= lit;
                 tempBuf[tempIndex++] = (byte)(0xE0 + (lit >> 2) - 1);
-                System.Buffer.BlockCopy(from, outIx, tempBuf, tempIndex, lit);
+                Buffer.BlockCopy(from, outIx, tempBuf, tempIndex, lit);
                 tempIndex += lit;
                 outIx += lit;
             }
@@ -345,7 +345,7 @@ public static class RefPackCompression
             tempBuf[tempIndex++] = (byte)(0xFC + plainCount);
             if (plainCount > 0)
             {
-                System.Buffer.BlockCopy(from, outIx, tempBuf, tempIndex, plainCount);
+                Buffer.BlockCopy(from, outIx, tempBuf, tempIndex, plainCount);
                 tempIndex += plainCount;
             }
 
@@ -400,7 +400,7 @@ public static class RefPackCompression
             {
                 // XOR has nonzero bits where bytes differ. Count trailing zero bits
                 // and divide by 8 (number of trailing matching bytes).
-                int matchedBytes = System.Numerics.BitOperations.TrailingZeroCount(x) >> 3;
+                int matchedBytes = BitOperations.TrailingZeroCount(x) >> 3;
                 return i + matchedBytes;
             }
 

@@ -54,9 +54,7 @@ public sealed class IBXReader : FileReader
             }
 
             length++;
-            string text = SanitizeString(ReadSizedString(length));
-
-            _strings[i] = text;
+            _strings[i] = SanitizeString(ReadSizedString(length));
         }
 
         // Read the property table
@@ -70,7 +68,7 @@ public sealed class IBXReader : FileReader
             {
                 0xE0 => Encoding.UTF8.GetBytes(_strings[ReadUInt16BigEndian()]),
                 0xD0 => Encoding.UTF8.GetBytes(_strings[ReadByte()]),
-                0xC0 => Encoding.UTF8.GetBytes(_strings[(byte)(type & 0x3F)]),
+                0xC0 => Encoding.UTF8.GetBytes(_strings[type & 0x3F]),
                 0xB0 => ReadBytes(4),
                 0x40 => [(byte)(type & 0x0F)],
                 0x30 => ReadBytes(4),
@@ -117,20 +115,20 @@ public sealed class IBXReader : FileReader
         for (int i = 0; i < propCount; i++)
         {
             byte nameType = ReadByte();
-            int nameLength = nameType & 0x7F;
+            int propertyNameIndex = nameType & 0x7F;
             if ((nameType & 0xF0) == 0xC0)
             {
-                nameLength = ReadUInt16BigEndian();
+                propertyNameIndex = ReadUInt16BigEndian();
             }
             else if ((nameType & 0xF0) == 0xA0)
             {
-                nameLength = ReadByte();
+                propertyNameIndex = ReadByte();
             }
 
             int valueIndex = ReadEncodedInt();
             PropertyInfo property = new()
             {
-                Name = _strings[nameLength],
+                Name = _strings[propertyNameIndex],
                 Value = _values[valueIndex]
             };
 
@@ -163,17 +161,14 @@ public sealed class IBXReader : FileReader
         byte initial = ReadByte();
 
         IBXFile.LengthId lengthId = (IBXFile.LengthId)(initial & 0xC0);
-        int value = lengthId switch
+        return lengthId switch
         {
             IBXFile.LengthId.TypeAndDataInSameByte => initial & 0x3F,
             IBXFile.LengthId.OneByteDataLengthId => ReadByte(),
             IBXFile.LengthId.TwoByteDataLengthId => ReadUInt16BigEndian(),
             IBXFile.LengthId.FourByteDataLengthId => ReadInt32BigEndian(),
             _ => throw new InvalidOperationException("Unknown length identifier.")
-
         };
-
-        return value;
     }
 
     private int ReadTableCount()
