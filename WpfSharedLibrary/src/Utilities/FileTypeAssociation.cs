@@ -29,9 +29,9 @@ namespace WpfSharedLibrary.Utilities
         public static void AssociateExtension(string extension, string progID, string exePath, bool makeDefault)
         {
             bool dirty = false;
-            using (var userProgID = Registry.CurrentUser.CreateSubKey($"SOFTWARE\\Classes\\{extension}", true))
+            using (var extensionKey = Registry.CurrentUser.CreateSubKey($"SOFTWARE\\Classes\\{extension}", true))
             {
-                using (var openWithProgIDs = userProgID.CreateSubKey("OpenWithProgids", true))
+                using (var openWithProgIDs = extensionKey.CreateSubKey("OpenWithProgids", true))
                 {
                     // at least add ours
                     if (openWithProgIDs.GetValue(progID) as string != string.Empty)
@@ -41,18 +41,18 @@ namespace WpfSharedLibrary.Utilities
                     }
 
                     // make ourselves default ?
-                    if (makeDefault && userProgID.GetValue(null) as string != progID)
+                    if (makeDefault && extensionKey.GetValue(null) as string != progID)
                     {
-                        userProgID.SetValue(null, progID);
+                        extensionKey.SetValue(null, progID);
                         dirty = true;
                     }
 
                     // create progID
-                    using (var prodIDKey = Registry.CurrentUser.CreateSubKey($"SOFTWARE\\Classes\\{progID}", true))
+                    using (var progIDKey = Registry.CurrentUser.CreateSubKey($"SOFTWARE\\Classes\\{progID}", true))
                     {
-                        using (var iconKey = prodIDKey.CreateSubKey("DefaultIcon", true))
+                        using (var iconKey = progIDKey.CreateSubKey("DefaultIcon", true))
                         {
-                            using (var openKey = prodIDKey.CreateSubKey("shell\\open\\command", true))
+                            using (var openKey = progIDKey.CreateSubKey("shell\\open\\command", true))
                             {
                                 // save exe path
                                 if (iconKey.GetValue(null) as string != exePath)
@@ -63,10 +63,10 @@ namespace WpfSharedLibrary.Utilities
 
                                 // Both the exe path and %1 are quoted so that paths with spaces
                                 // reach the exe as single arguments.
-                                var expectedOpenCommandValue = "\"" + exePath + "\" \"" + "%1" + "\"";
+                                var expectedOpenCommandValue = "\"" + exePath + "\" \"%1\"";
                                 if (openKey.GetValue(null) as string != expectedOpenCommandValue)
                                 {
-                                    openKey.SetValue(null, "\"" + exePath + "\" \"%1\"");
+                                    openKey.SetValue(null, expectedOpenCommandValue);
                                     dirty = true;
                                 }
 
@@ -92,17 +92,17 @@ namespace WpfSharedLibrary.Utilities
         /// </summary>
         public static bool HasDefaultHandler(string extension)
         {
-            Span<char> sbOut = stackalloc char[1024];
-            var outSize = (uint)sbOut.Length;
+            Span<char> outBuffer = stackalloc char[1024];
+            var outSize = (uint)outBuffer.Length;
             // ASSOCSTR_EXECUTABLE = 2
-            var result = AssocQueryString(0, 2, extension, null, ref MemoryMarshal.GetReference(sbOut), ref outSize);
+            var result = AssocQueryString(0, 2, extension, null, ref MemoryMarshal.GetReference(outBuffer), ref outSize);
             if (result != 0)
             {
                 return false;
             }
             // Uses the text up to the first null terminator, or the whole buffer if there is none.
-            var terminatorIndex = sbOut.IndexOf('\0');
-            var handler = new string(sbOut.Slice(0, terminatorIndex >= 0 ? terminatorIndex : sbOut.Length));
+            var terminatorIndex = outBuffer.IndexOf('\0');
+            var handler = new string(outBuffer.Slice(0, terminatorIndex >= 0 ? terminatorIndex : outBuffer.Length));
             if (string.IsNullOrEmpty(handler))
             {
                 return false;

@@ -1,6 +1,4 @@
 using Sdk.Games;
-using System.ComponentModel.Design;
-using System.Diagnostics.CodeAnalysis;
 using System.Windows.Media;
 
 namespace WpfSharedLibrary.ViewModels
