@@ -1,7 +1,5 @@
 using System;
 using DirectXTexNet;
-using Editor.Lib.Utilities;
-using Sdk;
 using Sdk.Resources;
 using System.IO;
 using Vortice.Direct3D11;
@@ -47,7 +45,7 @@ namespace Fifa_Tool.Controls.Screens
             // without copying.
             byte[] blockData = ((MemoryStream)_atlasTexture.Data).GetBuffer();
 
-            using Sdk.Resources.Texture texture = new(TextureType.TT_2d, "BC3_UNORM", (ushort)Width, (ushort)Height, 1);
+            using Texture texture = new(TextureType.TT_2d, "BC3_UNORM", (ushort)Width, (ushort)Height, 1);
             // Builds mip data for one level using the BC3 block size, so the PNG conversion reads
             // the raw blocks correctly.
             texture.CalculateMipmapData(1, GetFormatBlockSize(DXGI_FORMAT.BC3_UNORM), true, (uint)blockData.Length,

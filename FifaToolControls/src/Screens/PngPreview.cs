@@ -86,7 +86,7 @@ namespace Fifa_Tool.Controls.Screens
                 ArraySize = 1
             };
 
-            ID3D11Texture2D texture = device.CreateTexture2D(ref textureDescription);
+            ID3D11Texture2D texture = device.CreateTexture2D(in textureDescription);
 
             // Pins the array so the GC cannot move it while the GPU copy reads from the pointer.
             fixed (byte* pixelDataPointer = _pixels)

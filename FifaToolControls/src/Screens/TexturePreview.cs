@@ -27,11 +27,8 @@ namespace Fifa_Tool.Controls.Screens
         /// Cube takes precedence. A non-cube texture with depth above 1 is treated as an array.
         /// </summary>
         public TextureSliceKind SliceKind =>
-#pragma warning disable CA1865
-
             _texture.Type == TextureType.TT_Cube ? TextureSliceKind.Cube :
             _texture.Depth > 1 ? TextureSliceKind.Array : TextureSliceKind.None;
-#pragma warning restore CA1865
 
         /// <summary>
         /// Only BC1 formats are treated as having no alpha.

@@ -4,17 +4,14 @@ using System.IO;
 using System.Numerics;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Editor.Lib.Configuration;
 using Editor.Lib.Exporters;
 using Editor.Lib.Utilities;
 using Fifa_Tool.Controls.Editors;
-using Fifa_Tool.Controls.PropertyGrid;
 using HelixToolkit.SharpDX.Assimp;
 using HelixToolkit.Wpf.SharpDX;
-using SharpAssimp;
 using Sdk;
 using Sdk.Assets;
 using Sdk.Ebx;
@@ -24,7 +21,6 @@ using Sdk.Resources;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.Processing;
-using EbxPartition = Sdk.Ebx.EbxPartition;
 using Point = SixLabors.ImageSharp.Point;
 using Size = SixLabors.ImageSharp.Size;
 
@@ -40,7 +36,7 @@ namespace Fifa_Tool.Controls.Tabs
         public Kit_Previewer.MainViewModel ViewModel
         {
             get { return _viewModel; }
-            set { if (_viewModel != value) { _viewModel = value; RaisePropertyChanged("ViewModel"); } }
+            set { if (_viewModel != value) { _viewModel = value; RaisePropertyChanged(nameof(ViewModel)); } }
         }
 
         /// <summary>
@@ -206,7 +202,7 @@ namespace Fifa_Tool.Controls.Tabs
                             // The values are millionths of the texture size, so the boxes scale
                             // with any texture resolution.
                             var overlayHotspotAdidas = new Vector4(408871f / 1000000f, 592935f / 1000000f, 461326f / 1000000f, 653203 / 1000000f);
-                            var overlayHotspotX = new Vector4(544300f / 1000000f, 620600f / 1000000f, 642400f / 1000000f, 668600f / 1000000f);
+                            var overlayHotspotCrest = new Vector4(544300f / 1000000f, 620600f / 1000000f, 642400f / 1000000f, 668600f / 1000000f);
 
                             MemoryStream textureStream = new MemoryStream();
 
@@ -218,7 +214,7 @@ namespace Fifa_Tool.Controls.Tabs
                                 using (var originalImage = Image.Load(originalStream))
                                 {
                                     ApplyOverlay(originalImage, "content/character/kit/kit_0/fc_barcelona_241/home_0_0/brand_jersey_241_0_0_color", overlayHotspotAdidas);
-                                    ApplyOverlay(originalImage, "content/character/kit/kit_131500/milano_fc_131681/home_0_0/crest_131681_0_0_color", overlayHotspotX);
+                                    ApplyOverlay(originalImage, "content/character/kit/kit_131500/milano_fc_131681/home_0_0/crest_131681_0_0_color", overlayHotspotCrest);
                                     
                                     originalImage.Save(textureStream, new PngEncoder());
                                 }
@@ -294,9 +290,7 @@ namespace Fifa_Tool.Controls.Tabs
             var resEntry = AssetManager.GetResEntry(textureSha1);
             using MemoryStream rawTextureStream = AssetManager.GetResStream(resEntry);
             // The caller owns the returned texture. Null is returned when no entry has that name.
-            var texture = new Texture(App.GameInfo, rawTextureStream, AssetManager, false);
-
-            return texture;
+            return new Texture(App.GameInfo, rawTextureStream, AssetManager, false);
         }
 
         public override List<(System.Windows.Input.KeyGesture KeyGesture, Func<Task> Action)> GetKeyGestures()
@@ -314,7 +308,7 @@ namespace Fifa_Tool.Controls.Tabs
             PropertyGridColumn.MinWidth = 25;
             // Restores the width saved on collapse. Before any collapse, it falls back to the same
             // 1.5* as the XAML.
-            PropertyGridColumn.Width = (GridLength)(_propertyGridLength ?? new GridLength(1.5, GridUnitType.Star));
+            PropertyGridColumn.Width = _propertyGridLength ?? new GridLength(1.5, GridUnitType.Star);
         }
 
         private void PropertyGridExpander_Collapsed(object sender, RoutedEventArgs e)

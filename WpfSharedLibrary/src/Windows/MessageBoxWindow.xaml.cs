@@ -1,7 +1,6 @@
 using MahApps.Metro.Controls;
 using System;
 using System.Windows;
-using System.Runtime.CompilerServices;
 using System.ComponentModel;
 
 namespace WpfSharedLibrary.Windows

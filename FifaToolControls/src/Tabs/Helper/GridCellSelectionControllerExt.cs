@@ -2,7 +2,6 @@ using Syncfusion.UI.Xaml.Grid;
 using System.Windows.Input;
 using System.Windows.Controls;
 using WpfSharedLibrary.Utilities;
-using System.Windows;
 
 namespace Fifa_Tool.Controls.Tabs.Helper
 {
@@ -29,8 +28,7 @@ namespace Fifa_Tool.Controls.Tabs.Helper
                     {
                         // Wraps from the last tab back to the first. With 3 tabs, index 2 becomes
                         // 0.
-                        int newIndex = (tabControl.SelectedIndex + 1) % tabControl.Items.Count;
-                        tabControl.SelectedIndex = newIndex;
+                        tabControl.SelectedIndex = (tabControl.SelectedIndex + 1) % tabControl.Items.Count;
                         args.Handled = true;
                         return;
                     }

@@ -1,4 +1,3 @@
-using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;
 using System;
 

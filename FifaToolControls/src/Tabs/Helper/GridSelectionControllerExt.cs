@@ -37,25 +37,25 @@ namespace Fifa_Tool.Controls.Tabs.Helper
 
             // The grid's source must be an ObservableCollection of DataSetRowViewModel, or this
             // cast throws.
-            var collectionView = (ObservableCollection<DataSetRowViewModel>)DataGrid.View.SourceCollection;
+            var sourceCollection = (ObservableCollection<DataSetRowViewModel>)DataGrid.View.SourceCollection;
 
             ((Syncfusion.Data.ISupportInitialize)DataGrid.View)?.BeginInit(true);
 
             // Each group holds every selected cell of one row, so each pass removes exactly one
             // row.
-            foreach (var row in rowGroups)
+            foreach (var rowGroup in rowGroups)
             {
                 // Remove the rows and adjust the DataSetRowViewModel row indices.
-                DataSetRowViewModel rowData = (DataSetRowViewModel)row.Key;
+                DataSetRowViewModel rowData = (DataSetRowViewModel)rowGroup.Key;
 
                 rowData.Columns.DeleteRow();
 
-                collectionView.Remove(rowData);
+                sourceCollection.Remove(rowData);
 
                 // Rows after the removed one have moved up by one, so their stored index drops by
                 // one. For example, removing row 2 of 5 renumbers old rows 3 and 4 to 2 and 3.
-                for (int rowIndex = rowData.Columns.Row; rowIndex < collectionView.Count; rowIndex++)
-                    collectionView[rowIndex].Columns.AdjustRowIndex(collectionView[rowIndex].Columns.Row - 1);
+                for (int rowIndex = rowData.Columns.Row; rowIndex < sourceCollection.Count; rowIndex++)
+                    sourceCollection[rowIndex].Columns.AdjustRowIndex(sourceCollection[rowIndex].Columns.Row - 1);
 
                 // Update the Dataset Row Count.
                 rowData.DataSet.RowCount -= 1;
@@ -72,7 +72,7 @@ namespace Fifa_Tool.Controls.Tabs.Helper
             bool handled = false;
             // Row deletion is only attempted in cell or mixed selection modes.
             if (args.Key == Key.Delete && DataGrid.SelectionUnit is GridSelectionUnit.Cell or GridSelectionUnit.Any)
-          {
+            {
                 handled = HandleDeleteKey();
             }
             // The key is marked handled only when rows were actually deleted, so the grid does not

@@ -26,9 +26,9 @@ namespace Fifa_Tool.Controls.Tabs.Kit_Previewer
                 {
                     foreach (var sceneNode in HelixToolkit.SharpDX.TreeTraverser.Traverse(GroupModel.SceneNode))
                     {
-                        if (sceneNode is MaterialGeometryNode { Material: PBRMaterialCore pBRMaterialCore })
+                        if (sceneNode is MaterialGeometryNode { Material: PBRMaterialCore pbrMaterial })
                         {
-                            pBRMaterialCore.RenderEnvironmentMap = value;
+                            pbrMaterial.RenderEnvironmentMap = value;
                         }
                     }
                 }
@@ -45,7 +45,6 @@ namespace Fifa_Tool.Controls.Tabs.Kit_Previewer
         /// then on again.
         /// </summary>
         readonly Dictionary<MeshNode, MaterialCore> _materials = [];
-        bool resetCam;
 
         public bool BackgroundToggle
         {
