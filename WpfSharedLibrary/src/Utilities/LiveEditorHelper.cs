@@ -20,7 +20,7 @@ public static class LiveEditorHelper
     /// Launches LiveEditor from the specified <paramref name="launcherPath"/> if it is a valid 'Launcher.exe'.
     /// </summary>
     /// <param name="launcherPath">Path to Live Editor's 'Launcher.exe'.</param>
-    /// <param name="gameInfo">Game's instance providing information abotu the game to run.</param>
+    /// <param name="gameInfo">Game's instance providing information about the game to run.</param>
     /// <param name="owner">Window that owns this dialog.</param>
     /// <param name="cancellationToken">Token to cancel the operation.</param>
     /// <returns>The resolved Live Editor launcher path and a value indicating whether Live Editor is running or became ready after launching.</returns>
